@@ -65,6 +65,12 @@ public class DBConfig
             int DBport = int.Parse(ConfigurationManager.AppSettings["port"]);
             string DBIP = ConfigurationManager.AppSettings["DBIP"];
 
+            //关掉断开的旧连接
+            if (conn != null)
+            {
+                conn.Close();
+            }
+
             conn = new MySQLConnection(new MySQLConnectionString(DBIP, DBLog, DBuser, DBPass, DBport).AsString);
             conn.Open();
         }
@@ -125,7 +131,14 @@ public class DBConfig
         {
             for (int i = 0; i < 10; i++)
             {
-                db_workman_.init();
+                //连不上时再试
+                try
+                {
+                    db_workman_.init();
+                }
+                catch (System.Data.Common.DbException)
+                {
+                }
 
                 if (db_workman_.isConnection())
                 {

@@ -29,7 +29,12 @@ public class UserManager
     {
         if (user_key_.ContainsKey(user_name))
         {
-            return user_key_[user_name];
+            //超过保存时间的key不再给出, 换一个新的
+            if (getTime() - authentication_poll_[user_key_[user_name]].time_ <= max_save_time)
+            {
+                return user_key_[user_name];
+            }
+            authentication_poll_.Remove(user_key_[user_name]);
         }
 
         uint time = getTime();
@@ -63,9 +68,11 @@ public class UserManager
     {
         if (authentication_poll_.ContainsKey(key))
         {
+            //超过保存时间的key无效
+            bool in_time = getTime() - authentication_poll_[key].time_ <= max_save_time;
             user_key_.Remove(authentication_poll_[key].user_name_);
             authentication_poll_.Remove(key);
-            return true;
+            return in_time;
         }
         return false;
     }

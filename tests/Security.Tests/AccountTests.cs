@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Specialized;
+using System.Reflection;
 using System.Text.Json;
 using ClassLibrary;
 using Xunit;
@@ -93,6 +95,15 @@ public class AccountTests
         string key = request("Login", mail("key"), "secret1").GetProperty("authentication").GetString();
         Assert.Equal("1", result(request("CheckKey", null, null, "key", key)));
         Assert.Equal("107", result(request("CheckKey", null, null, "key", key)));
+
+        //十六分钟前发出的key已过保存时间
+        string old_key = request("Login", mail("key"), "secret1").GetProperty("authentication").GetString();
+        var poll = (IDictionary)typeof(UserManager).GetField("authentication_poll_", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        object data = poll[old_key];
+        FieldInfo time = data.GetType().GetField("time_");
+        time.SetValue(data, (uint)time.GetValue(data) - 16 * 60);
+        poll[old_key] = data;
+        Assert.Equal("107", result(request("CheckKey", null, null, "key", old_key)));
     }
 
     [Fact]
