@@ -158,14 +158,14 @@ public class MessageConfig
                 var m_md5_pwd = Global.HashToMD5Hex(pwd);
                 if (m_md5_pwd != reader["user_pwd"].ToString())
                 {
-                    normal_rand_string = string.Format(Config.Return_Info, System.Convert.ToInt32((int)Config.SdkReturnCode.PwdError));
+                    normal_rand_string = string.Format(Config.Return_Info, (int)Config.SdkReturnCode.PwdError);
                     return normal_rand_string;
                 }
 
 
                 var key_ = UserManager.createKey(user_name);
                 normal_rand_string = string.Format(Config.Return_Login_Info, 
-                    System.Convert.ToInt32((int)Config.SdkReturnCode.ExistUser),
+                    (int)Config.SdkReturnCode.ExistUser,
                     reader["user_id"].ToString(),
                     key_);
                 return normal_rand_string;
