@@ -27,17 +27,17 @@ public class UserManager
 
     public static string createKey(string user_name)
     {
+        uint time = getTime();
         if (user_key_.ContainsKey(user_name))
         {
             //超过保存时间的key不再给出, 换一个新的
-            if (getTime() - authentication_poll_[user_key_[user_name]].time_ <= max_save_time)
+            if (time - authentication_poll_[user_key_[user_name]].time_ <= max_save_time)
             {
                 return user_key_[user_name];
             }
             authentication_poll_.Remove(user_key_[user_name]);
         }
 
-        uint time = getTime();
         if (authentication_poll_.Count >= start_check_size && time - check_time_ > check_space)
         {
             var delete_keys = new List<string>();
